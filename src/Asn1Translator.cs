@@ -112,8 +112,16 @@ namespace Solrovia.Emcs.Translation.Asn1
                 if (eventMessage != null)
                 {
                     Message msg = createEventFromAsn1Event(eventMessage);
-
-                    messages.Add(msg);
+                    if (msg != null)
+                    {
+                        messages.Add(msg);
+                    }
+                    else
+                    {
+                        // An event whose name and decoded type disagree comes back as raw bytes,
+                        // like a rejected command.
+                        deserialized = null;
+                    }
                 }
                 else
                 {

@@ -30,9 +30,9 @@ namespace Solrovia.Emcs.Translation.Asn1.Tests
             return Asn1Tools.ToByteArray(Serializer, contract);
         }
 
-        private static Message Translate(MessageBase contract, int offset = 0)
+        private static Message Translate(MessageBase contract)
         {
-            return Assert.Single(new Asn1Translator(offset).ToMessage(Encode(contract)));
+            return Assert.Single(new Asn1Translator(0).ToMessage(Encode(contract)));
         }
 
         [Fact]

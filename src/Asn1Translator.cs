@@ -236,9 +236,9 @@ namespace Solrovia.Emcs.Translation.Asn1
 
                     // Keeps the copy within the bytes actually present. Example: a stream of 20
                     // bytes from posStart with a header claiming 32 bytes gives a length of 20. A
-                    // length left at 0 by an early failure also stays 0.
+                    // length left at 0 by an early failure takes the rest, so the stream moves on.
                     long available = data.Length - posStart;
-                    if (length < 0 || length > available)
+                    if (length <= 0 || length > available)
                     {
                         length = available;
                     }

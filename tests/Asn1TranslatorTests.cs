@@ -58,6 +58,10 @@ namespace Solrovia.Emcs.Translation.Asn1.Tests
             byte[] clipped = element.Take(element.Length - 3).ToArray();
             Assert.Equal(clipped, Assert.Single(translator.ToMessage(clipped)).Payload);
 
+            var cut = new MemoryStream(new byte[] { 0x30, 0x81 });
+            Assert.Equal(cut.ToArray(), Assert.Single(translator.ToMessage(cut)).Payload);
+            Assert.Empty(translator.ToMessage(cut));
+
             Assert.Empty(translator.ToMessage(new byte[0]));
         }
 

@@ -177,15 +177,15 @@ namespace Solrovia.Emcs.Translation.Asn1
                     {
                         Asn1DerStreamReadWriter.ReadAsn1TypeByteFromStream(data);
                         int sequenceContentLength = Asn1DerStreamReadWriter.ReadAsn1LengthBytesFromStream(data);
-                        long endOfSequence = data.Position;
-                        // The variable named endOfSequence holds the position just after the tag
-                        // and length, where the content starts. Example: posStart 0, with the tag
-                        // and length taking 2 bytes and a content length of 30, gives
-                        // endOfSequence 2 and a total element length of 30 + 2 - 0 = 32.
-                        length = sequenceContentLength + endOfSequence - posStart;
+                        long contentStart = data.Position;
+                        // The position just after the tag and length, where the content starts.
+                        // Example: posStart 0, with the tag and length taking 2 bytes and a
+                        // content length of 30, gives contentStart 2 and a total element length
+                        // of 30 + 2 - 0 = 32.
+                        length = sequenceContentLength + contentStart - posStart;
                         // Walks each child field inside the outer element's content, stopping at
                         // its declared end.
-                        while (data.Position < endOfSequence + sequenceContentLength)
+                        while (data.Position < contentStart + sequenceContentLength)
                         {
                             Asn1TypeField field = Asn1DerStreamReadWriter.ReadAsn1TypeByteFromStream(data);
                             int len = Asn1DerStreamReadWriter.ReadAsn1LengthBytesFromStream(data);

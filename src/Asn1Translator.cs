@@ -575,7 +575,7 @@ namespace Solrovia.Emcs.Translation.Asn1
                 // The value is read only for its side effect. If reading it throws
                 // ArgumentException, the replacement is built from the original eventMessage, so
                 // the chosen subclass and any ObjectType or EventType set above are discarded.
-                var eventType = messageToQueue.EventTypeEnum;
+                var enumValueCheck = messageToQueue.EventTypeEnum;
             }
             catch (ArgumentException)
             {
